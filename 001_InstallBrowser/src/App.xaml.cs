@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace InstallBrowser
+{
+    public partial class App : Application
+    {
+    }
+}
