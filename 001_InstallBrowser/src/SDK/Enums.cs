@@ -1,7 +1,7 @@
 namespace InstallBrowser.SDK
 {
     /// <summary>
-    /// 실행 종류: the cases Item.Execute handles
+    /// The cases Item.Execute handles.
     /// </summary>
     public enum ExecType
     {
