@@ -15,6 +15,8 @@ namespace TalnoLor
         TcpClient tcpClient;
         ModbusIpMaster master;
         private System.Timers.Timer timer1 = new System.Timers.Timer();
+        // Connecting, polling and resets take turns on the one master and socket.
+        private readonly object masterLock = new object();
 
         [DllImport("WININET", CharSet = System.Runtime.InteropServices.CharSet.Auto)]
         static extern bool InternetGetConnectedState(ref InternetConnectionState lpdwFlags, int dwReserved);
@@ -40,12 +42,13 @@ namespace TalnoLor
         /// </summary>
         public bool Start(string ipAddress, int tcpPort = 502, int scanInterval = 50)
         {
-            NetworkIsOk = Connect(ipAddress, tcpPort);
+            lock (masterLock)
+                NetworkIsOk = Connect(ipAddress, tcpPort);
             if (NetworkIsOk == true)
             {
                 timer1.Interval = scanInterval;
-                // Each successful Start adds one more OnTimer handler, so calling Start twice
-                // without Stop makes the polling run twice per tick.
+                // Detaching first keeps one OnTimer handler, however often Start is called.
+                timer1.Elapsed -= new System.Timers.ElapsedEventHandler(OnTimer);
                 timer1.Elapsed += new System.Timers.ElapsedEventHandler(OnTimer);
                 timer1.Enabled = true;
                
@@ -120,14 +123,18 @@ namespace TalnoLor
         public void Reset(bool axis1,bool  axis2,bool  axis3)
         {
             // Throws if called before a successful connect, because master is still null.
-            master.WriteMultipleCoils(1, 34, new bool[3] { axis1, axis2, axis3 });
+            lock (masterLock)
+                master.WriteMultipleCoils(1, 34, new bool[3] { axis1, axis2, axis3 });
         }
       
         /// <summary>
-        /// Runs on a thread-pool thread, and a slow read can overlap the next tick.
+        /// Runs on a thread-pool thread. A tick that comes while a poll, a reset or a connect still
+        /// holds the master is skipped.
         /// </summary>
         private void OnTimer(object sender, System.Timers.ElapsedEventArgs e)
         {
+            if (Monitor.TryEnter(masterLock) == false)
+                return;
             try
             {
                 if (NetworkIsOk == true)
@@ -192,6 +199,10 @@ namespace TalnoLor
 
                     }
                 
+            }
+            finally
+            {
+                Monitor.Exit(masterLock);
             }
             
         }

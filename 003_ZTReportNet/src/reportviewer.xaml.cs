@@ -55,22 +55,21 @@ namespace ZTReportNet
         // 문서 열기
         public void Open(string strPath)
         {
+            // The lock is taken once and held until finally, on every path, the conversion
+            // included.
+            workbookView.GetLock();
             try
             {
-                // An empty path returns at once, before the lock is taken. The finally block still
-                // runs on this path.
+                // An empty path returns at once; the finally block still releases the lock.
                 if (0 == strPath.Length)
                     return;
 
-                workbookView.GetLock();
                 workbookView.ActiveWorkbook = Factory.GetWorkbook(strPath);			
             }
             catch (Exception)
             {
                 try
                 {
-                    workbookView.ReleaseLock();
-
                     // The converted copy is written next to the source file with ".xls" added
                     // after its full name. For example, "a.xlsx" becomes "a.xlsx.xls", and any
                     // file already there is overwritten.
@@ -86,7 +85,6 @@ namespace ZTReportNet
                         workbook.SaveDocument(strPath2, DevExpress.Spreadsheet.DocumentFormat.Xls);
                     }
 
-                    workbookView.GetLock();
                     workbookView.ActiveWorkbook = Factory.GetWorkbook(strPath2);
                 }
                 catch (Exception e)
@@ -412,8 +410,8 @@ namespace ZTReportNet
         /// </summary>
         private void AddPicture(int nSheetIndex, string filename, IRange range)
         {
-            // The image is loaded only to read its pixel size. The shape itself is created from
-            // the file path.
+            // The image is loaded only to read its pixel size, and is released once that is read.
+            // The shape itself is created from the file path.
             System.Drawing.Image image = System.Drawing.Image.FromFile(filename);
 
             IWorksheetWindowInfo wi = workbookView.ActiveWorksheetWindowInfo;
@@ -433,10 +431,10 @@ namespace ZTReportNet
             }
             System.Drawing.RectangleF rcBound = new System.Drawing.RectangleF((float)left, (float)top, (float)cellRange.Width, (float)cellRange.Height);
             System.Drawing.RectangleF rcImage = new System.Drawing.RectangleF(0, 0, image.Width, image.Height);
+            image.Dispose();
             ExcelUtility.FitImage(ref rcImage, rcBound);
             IShape shape = workbookView.ActiveWorkbook.Worksheets[nSheetIndex].Shapes.AddPicture(filename, (double)rcImage.X, (double)rcImage.Y, (double)rcImage.Width, (double)rcImage.Height);
             shape.Line.Visible = true;
-            image.Dispose();
         }
 
         /// <summary>
@@ -471,10 +469,10 @@ namespace ZTReportNet
 
             System.Drawing.RectangleF rcBound = new System.Drawing.RectangleF((float)left, (float)top, (float)(right - left), (float)(bottom - top));
             System.Drawing.RectangleF rcImage = new System.Drawing.RectangleF(0, 0, image.Width, image.Height);
+            image.Dispose();
             ExcelUtility.FitImage(ref rcImage, rcBound);
             IShape shape = workbookView.ActiveWorkbook.Worksheets[nSheetIndex].Shapes.AddPicture(filePath, (double)rcImage.X, (double)rcImage.Y, (double)rcImage.Width, (double)rcImage.Height);
             shape.Line.Visible = true;
-            image.Dispose();
         }
 
         public void FillImageActiveCell(string strImagePath)

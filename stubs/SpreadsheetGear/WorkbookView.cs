@@ -38,13 +38,9 @@ namespace SpreadsheetGear.Windows.Controls
             Monitor.Enter(_lock);
         }
 
-        /// <summary>
-        /// A release without a lock held does nothing.
-        /// </summary>
         public void ReleaseLock()
         {
-            if (Monitor.IsEntered(_lock))
-                Monitor.Exit(_lock);
+            Monitor.Exit(_lock);
         }
 
         public IWorkbookSet ActiveWorkbookSet

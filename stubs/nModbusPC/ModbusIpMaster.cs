@@ -42,12 +42,11 @@ namespace Modbus.Device
 {
     /// <summary>
     /// Speaks Modbus TCP on the client's stream: the MBAP header, then the function code and its
-    /// data. One request at a time is on the link, whichever thread sends it.
+    /// data.
     /// </summary>
     public class ModbusIpMaster : IDisposable
     {
         private readonly TcpClient _tcpClient;
-        private readonly object _sync = new object();
         private ushort _transactionId;
 
         public ModbusTransport Transport { get; private set; }
@@ -139,17 +138,14 @@ namespace Modbus.Device
         /// </summary>
         private byte[] Request(byte slaveAddress, byte functionCode, byte[] data)
         {
-            lock (_sync)
+            for (int attempt = 0; ; attempt++)
             {
-                for (int attempt = 0; ; attempt++)
+                try
                 {
-                    try
-                    {
-                        return Send(slaveAddress, functionCode, data);
-                    }
-                    catch (IOException) when (attempt < Transport.Retries)
-                    {
-                    }
+                    return Send(slaveAddress, functionCode, data);
+                }
+                catch (IOException) when (attempt < Transport.Retries)
+                {
                 }
             }
         }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading;
 using ControlServer;
 using TalnoLor;
@@ -59,9 +60,11 @@ namespace EnterpriseApplications.Tests
             Server server = StartServer(new int[] { 1, 2, 3 });
             try
             {
-                Assert.True(ControlServerBridge.Inst.Connect("127.0.0.1", server.Port, 20));
+                Assert.True(ControlServerBridge.Inst.Connect("127.0.0.1", server.Port, 1));
 
-                ControlServerBridge.Inst.ResetX();
+                // Resets go out while polling runs every millisecond.
+                for (int i = 0; i < 100; i++)
+                    ControlServerBridge.Inst.ResetX();
                 WaitFor(() => GetPos()[0] == 0 && GetPos()[1] == 2);
                 Assert.Equal(new double[] { 0, 2, 3 }, GetPos());
 
@@ -97,10 +100,13 @@ namespace EnterpriseApplications.Tests
             Console.SetOut(output);
             try
             {
-                Assert.True(modbus.Start("127.0.0.1", server.Port, 20));
+                Assert.True(modbus.Start("127.0.0.1", server.Port, 500));
+                // Starting again, as after a lost link, still polls once a tick.
+                Assert.True(modbus.Start("127.0.0.1", server.Port, 500));
 
                 WaitFor(() => output.ToString().Contains("Illegal data address!"));
-                Assert.Contains("Exception Code: 2----> Illegal data address!", output.ToString());
+                Thread.Sleep(200);
+                Assert.Single(Regex.Matches(output.ToString(), "Exception Code: 2----> Illegal data address!"));
                 Assert.True(modbus.NetworkIsOk);
             }
             finally

@@ -182,12 +182,12 @@ namespace InstallBrowser.Model
                                     MessageBox.Show(infFilePath + " is not exist", MainWindow._applicationTitle);
                                     return;
                                 }
-                                // The /u run is waited on for at most one second. The second run
-                                // starts even if the first is still running.
+                                // The /u run is waited on until it exits, so the second run
+                                // starts only after the uninstall is done.
                                 process.StartInfo.Arguments = string.Format("/q /u \"{0}\"", infFilePath);
 
                                 process.Start();
-                                process.WaitForExit(1000);                                
+                                process.WaitForExit();                                
 
                                 // The second run gets the INF's folder, not the file itself.
                                 string dir = Path.GetDirectoryName(infFilePath);

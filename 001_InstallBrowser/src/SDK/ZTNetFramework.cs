@@ -35,7 +35,8 @@ namespace InstallBrowser.SDK
             List<NetFrameworkVersion> list = new List<NetFrameworkVersion>();
 
             const string c_installPath = "SOFTWARE\\Microsoft\\NET Framework Setup\\NDP\\";
-            using (RegistryKey regKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "").OpenSubKey(c_installPath))
+            using (RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
+            using (RegistryKey regKey = baseKey.OpenSubKey(c_installPath))
             {
                 foreach (string subKeyName in regKey.GetSubKeyNames())
                 {
@@ -111,7 +112,8 @@ namespace InstallBrowser.SDK
         public static NetFrameworkVersion GetVersion45()
         {
             const string c_installPath = "SOFTWARE\\Microsoft\\NET Framework Setup\\NDP\\v4\\Full\\";
-            using (RegistryKey regKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "").OpenSubKey(c_installPath))
+            using (RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
+            using (RegistryKey regKey = baseKey.OpenSubKey(c_installPath))
             {
                 if (regKey == null)
                     return NetFrameworkVersion.None;

@@ -123,20 +123,21 @@ namespace InstallBrowser.SDK
 
             try
             {
-                RegistryKey regKey = Registry.LocalMachine.OpenSubKey(registryPath);
-
-                if (regKey != null)
+                using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(registryPath))
                 {
-                    object value1 = regKey.GetValue("Installed");
-                    // The (int) casts expect DWORD values. Any other type throws, is caught below,
-                    // and gives false.
-                    if (value1 != null && (int)value1 == 1)
+                    if (regKey != null)
                     {
-                        object value2 = regKey.GetValue("Bld");
-                        // The build must match exactly, so a different build, even a newer one,
-                        // counts as not installed.
-                        if (value2 != null && (int)value2 == build)
-                            return true;
+                        object value1 = regKey.GetValue("Installed");
+                        // The (int) casts expect DWORD values. Any other type throws, is caught below,
+                        // and gives false.
+                        if (value1 != null && (int)value1 == 1)
+                        {
+                            object value2 = regKey.GetValue("Bld");
+                            // The build must match exactly, so a different build, even a newer one,
+                            // counts as not installed.
+                            if (value2 != null && (int)value2 == build)
+                                return true;
+                        }
                     }
                 }
             }
