@@ -14,7 +14,7 @@ namespace TalnoLor
     {
         TcpClient tcpClient;
         ModbusIpMaster master;
-        private System.Timers.Timer timer1 = new System.Timers.Timer();
+        private System.Timers.Timer scanTimer = new System.Timers.Timer();
         // Connecting, polling and resets take turns on the one master and socket.
         private readonly object masterLock = new object();
 
@@ -46,21 +46,21 @@ namespace TalnoLor
                 NetworkIsOk = Connect(ipAddress, tcpPort);
             if (NetworkIsOk == true)
             {
-                timer1.Interval = scanInterval;
+                scanTimer.Interval = scanInterval;
                 // Detaching first keeps one OnTimer handler, however often Start is called.
-                timer1.Elapsed -= new System.Timers.ElapsedEventHandler(OnTimer);
-                timer1.Elapsed += new System.Timers.ElapsedEventHandler(OnTimer);
-                timer1.Enabled = true;
+                scanTimer.Elapsed -= new System.Timers.ElapsedEventHandler(OnTimer);
+                scanTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnTimer);
+                scanTimer.Enabled = true;
                
             }
             return NetworkIsOk;
         }
         public void Stop()
         {
-            timer1.Enabled = false;
+            scanTimer.Enabled = false;
             // Removing a new delegate instance still detaches the handler, because delegates are
             // compared by target and method.
-            timer1.Elapsed -= new System.Timers.ElapsedEventHandler(OnTimer);
+            scanTimer.Elapsed -= new System.Timers.ElapsedEventHandler(OnTimer);
             if (master != null)
                 master.Dispose(); 
             if (tcpClient != null)
@@ -145,17 +145,17 @@ namespace TalnoLor
                     master.ReadCoils(slaveId, 0, 4);
                     // Six input registers from address 16 hold three 32-bit positions, low word
                     // first. Example: regs[0]=0x0002 and regs[1]=0x0001 give 0x00010002 = 65538.
-                    ushort[] holding_Regs = master.ReadInputRegisters(1, 16, 6);
-                    byte[] byte_high1 = BitConverter.GetBytes(holding_Regs[1]);
-                    byte[] byte_low1 = BitConverter.GetBytes(holding_Regs[0]);
+                    ushort[] input_Regs = master.ReadInputRegisters(slaveId, 16, 6);
+                    byte[] byte_high1 = BitConverter.GetBytes(input_Regs[1]);
+                    byte[] byte_low1 = BitConverter.GetBytes(input_Regs[0]);
                     Position1 = BitConverter.ToInt32(new byte[] {byte_low1[0],byte_low1[1],byte_high1[0],byte_high1[1] }, 0);
 
-                    byte[] byte_high2 = BitConverter.GetBytes(holding_Regs[3]);
-                    byte[] byte_low2 = BitConverter.GetBytes(holding_Regs[2]);
+                    byte[] byte_high2 = BitConverter.GetBytes(input_Regs[3]);
+                    byte[] byte_low2 = BitConverter.GetBytes(input_Regs[2]);
                     Position2 = BitConverter.ToInt32(new byte[] {byte_low2[0],byte_low2[1],byte_high2[0],byte_high2[1] }, 0);
 
-                    byte[] byte_high3 = BitConverter.GetBytes(holding_Regs[5]);
-                    byte[] byte_low3 = BitConverter.GetBytes(holding_Regs[4]);
+                    byte[] byte_high3 = BitConverter.GetBytes(input_Regs[5]);
+                    byte[] byte_low3 = BitConverter.GetBytes(input_Regs[4]);
                     Position3 = BitConverter.ToInt32(new byte[] {byte_low3[0],byte_low3[1],byte_high3[0],byte_high3[1] }, 0);
 
                 }                
