@@ -128,18 +128,18 @@ namespace InstallBrowser.Model
                         {                            
                             using (Process process = new Process())
                             {
-                                string exeFilePath_ = ZTProcess.AppPath + ExeFilePathName;
+                                string msiFilePath = ZTProcess.AppPath + ExeFilePathName;
 
                                 // Removes any installed copy first (/x, passive UI), then installs
                                 // (/i, basic UI). Both steps always wait, whatever 'wait' is.
                                 process.StartInfo.FileName = "msiexec";
-                                process.StartInfo.Arguments = string.Format("/x \"{0}\" /passive", exeFilePath_);
+                                process.StartInfo.Arguments = string.Format("/x \"{0}\" /passive", msiFilePath);
                                 process.Start();
                                 process.WaitForExit();
 
                                 // The same Process object is started again with new arguments,
                                 // which launches a second process.
-                                process.StartInfo.Arguments = string.Format("/i \"{0}\" /qb", exeFilePath_);
+                                process.StartInfo.Arguments = string.Format("/i \"{0}\" /qb", msiFilePath);
                                 process.Start();
                                 process.WaitForExit();
                             }
@@ -377,12 +377,9 @@ namespace InstallBrowser.Model
                 {
                     if (group.Items != null)
                     {
-                        Item item_ = group.Items.Find(param => param.DependType == depend);
-                        if (item_ != null)
-                        {
-                            item = item_;
+                        item = group.Items.Find(param => param.DependType == depend);
+                        if (item != null)
                             break;
-                        }
                     }
                 }
             }

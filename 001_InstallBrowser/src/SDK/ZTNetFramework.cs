@@ -47,8 +47,8 @@ namespace InstallBrowser.SDK
                         {
                             string version = (string)upKey.GetValue("Version", "");
                             // ToString turns DWORD values into text, so Install 1 compares as "1".
-                            string sp = (string)upKey.GetValue("SP", "").ToString();
-                            string install = (string)upKey.GetValue("Install", "").ToString();
+                            string sp = upKey.GetValue("SP", "").ToString();
+                            string install = upKey.GetValue("Install", "").ToString();
                             if (install == "")
                                 Trace.WriteLine(subKeyName + "  " + version);
                             else if (sp != "" && install == "1")
@@ -77,7 +77,7 @@ namespace InstallBrowser.SDK
                                         version = (string)upSubKey.GetValue("Version", "");
                                         if (version != "")
                                             sp = upSubKey.GetValue("SP", "").ToString();
-                                        install = (string)upSubKey.GetValue("Install", "").ToString();
+                                        install = upSubKey.GetValue("Install", "").ToString();
                                         if (install == "")
                                             Trace.WriteLine(subKeyName + "  " + version);
                                         else if (sp != "" && install == "1")

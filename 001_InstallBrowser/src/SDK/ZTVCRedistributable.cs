@@ -39,13 +39,13 @@ namespace InstallBrowser.SDK
             switch (version)
             {
                 case VCRedistVersion.VC2005SP1ATLx86:
-                    return IsInstalled2010("{837B34E3-7C30-493C-8F6A-2B0F04E2912C}");
+                    return IsProductInstalled("{837B34E3-7C30-493C-8F6A-2B0F04E2912C}");
                 case VCRedistVersion.VC2005SP1ATLx64:
-                    return IsInstalled2010("{6CE5BAE9-D3CA-4B99-891A-1DC6C118A5FC}");
+                    return IsProductInstalled("{6CE5BAE9-D3CA-4B99-891A-1DC6C118A5FC}");
                 case VCRedistVersion.VC2008SP1MFCx86:
-                    return IsInstalled2010("{9BE518E6-ECC6-35A9-88E4-87755C07200F}");
+                    return IsProductInstalled("{9BE518E6-ECC6-35A9-88E4-87755C07200F}");
                 case VCRedistVersion.VC2008SP1MFCx64:
-                    return IsInstalled2010("{5FCE6D76-F5DC-37AB-B2B8-22AB8CEDB1D4}");
+                    return IsProductInstalled("{5FCE6D76-F5DC-37AB-B2B8-22AB8CEDB1D4}");
                 case VCRedistVersion.VC2010SP1x86:
                 case VCRedistVersion.VC2010SP1x64:
                 case VCRedistVersion.VC2012SP4x86:
@@ -54,7 +54,7 @@ namespace InstallBrowser.SDK
                 case VCRedistVersion.VC2013x64:
                 case VCRedistVersion.VC2015x86:
                 case VCRedistVersion.VC2015x64:
-                    return IsInstalled2012(version);
+                    return IsRuntimeInstalled(version);
             }
             return false;
         }
@@ -62,13 +62,13 @@ namespace InstallBrowser.SDK
         /// <summary>
         /// Only LOCAL and DEFAULT count as installed; advertised, absent or broken products do not.
         /// </summary>
-        private static bool IsInstalled2010(string code)
+        private static bool IsProductInstalled(string productCode)
         {
-            INSTALLSTATE state = MsiQueryProductState(code);
+            INSTALLSTATE state = MsiQueryProductState(productCode);
             return (state == INSTALLSTATE.INSTALLSTATE_LOCAL || state == INSTALLSTATE.INSTALLSTATE_DEFAULT);
         }
 
-        private static bool IsInstalled2012(VCRedistVersion version)
+        private static bool IsRuntimeInstalled(VCRedistVersion version)
         {
             // On 64-bit Windows the keys are read under the 32-bit registry view path.
             string registryPath = ZTOS.Is64BitOperatingSystem() ? "SOFTWARE\\Wow6432Node\\Microsoft\\VisualStudio\\" : "SOFTWARE\\Microsoft\\VisualStudio\\";
@@ -127,15 +127,15 @@ namespace InstallBrowser.SDK
                 {
                     if (regKey != null)
                     {
-                        object value1 = regKey.GetValue("Installed");
+                        object installed = regKey.GetValue("Installed");
                         // The (int) casts expect DWORD values. Any other type throws, is caught below,
                         // and gives false.
-                        if (value1 != null && (int)value1 == 1)
+                        if (installed != null && (int)installed == 1)
                         {
-                            object value2 = regKey.GetValue("Bld");
+                            object bld = regKey.GetValue("Bld");
                             // The build must match exactly, so a different build, even a newer one,
                             // counts as not installed.
-                            if (value2 != null && (int)value2 == build)
+                            if (bld != null && (int)bld == build)
                                 return true;
                         }
                     }
