@@ -114,9 +114,7 @@ namespace ZTReportNet
         //method for getting a->z
         public static char get2Ascii(int intColumn)
         {
-            int charIntValue = 65;
-            charIntValue += intColumn;
-            return (char)(charIntValue);
+            return (char)('A' + intColumn);
         }
 
         /// <summary>
@@ -148,8 +146,7 @@ namespace ZTReportNet
         /// </summary>
         public static string GetCellString(int nColumn, int nRow)
         {
-            string celladdress = string.Format("{0}{1}", GetColumnString(nColumn), nRow);
-            return celladdress;
+            return string.Format("{0}{1}", GetColumnString(nColumn), nRow);
         }
         //===============================================================
     }

@@ -73,7 +73,7 @@ namespace ZTReportNet
                     // The converted copy is written next to the source file with ".xls" added
                     // after its full name. For example, "a.xlsx" becomes "a.xlsx.xls", and any
                     // file already there is overwritten.
-                    string strPath2 = strPath + ".xls";
+                    string strXlsPath = strPath + ".xls";
 
                     // Excel 2013 또는 Excel 2016 파일로 저장된 문서에 대해 읽기 에러가 발생할 경우
                     // 2003(xls) 형식으로 변경하여 불러오기를 시도함.
@@ -82,10 +82,10 @@ namespace ZTReportNet
                         // DevExpress loads the file that SpreadsheetGear failed to read and
                         // re-saves it in the Xls format, which SpreadsheetGear then opens.
                         workbook.LoadDocument(strPath);
-                        workbook.SaveDocument(strPath2, DevExpress.Spreadsheet.DocumentFormat.Xls);
+                        workbook.SaveDocument(strXlsPath, DevExpress.Spreadsheet.DocumentFormat.Xls);
                     }
 
-                    workbookView.ActiveWorkbook = Factory.GetWorkbook(strPath2);
+                    workbookView.ActiveWorkbook = Factory.GetWorkbook(strXlsPath);
                 }
                 catch (Exception e)
                 {
@@ -433,7 +433,7 @@ namespace ZTReportNet
             System.Drawing.RectangleF rcImage = new System.Drawing.RectangleF(0, 0, image.Width, image.Height);
             image.Dispose();
             ExcelUtility.FitImage(ref rcImage, rcBound);
-            IShape shape = workbookView.ActiveWorkbook.Worksheets[nSheetIndex].Shapes.AddPicture(filename, (double)rcImage.X, (double)rcImage.Y, (double)rcImage.Width, (double)rcImage.Height);
+            IShape shape = workbookView.ActiveWorkbook.Worksheets[nSheetIndex].Shapes.AddPicture(filename, rcImage.X, rcImage.Y, rcImage.Width, rcImage.Height);
             shape.Line.Visible = true;
         }
 
@@ -471,7 +471,7 @@ namespace ZTReportNet
             System.Drawing.RectangleF rcImage = new System.Drawing.RectangleF(0, 0, image.Width, image.Height);
             image.Dispose();
             ExcelUtility.FitImage(ref rcImage, rcBound);
-            IShape shape = workbookView.ActiveWorkbook.Worksheets[nSheetIndex].Shapes.AddPicture(filePath, (double)rcImage.X, (double)rcImage.Y, (double)rcImage.Width, (double)rcImage.Height);
+            IShape shape = workbookView.ActiveWorkbook.Worksheets[nSheetIndex].Shapes.AddPicture(filePath, rcImage.X, rcImage.Y, rcImage.Width, rcImage.Height);
             shape.Line.Visible = true;
         }
 
@@ -521,11 +521,11 @@ namespace ZTReportNet
             workbookView.GetLock();
             try
             {
-                IWorkbookWindowInfo active_sheet = workbookView.ActiveWorkbookWindowInfo;
-                IRange wi = e.RangeSelection;    
+                IWorkbookWindowInfo workbookWindowInfo = workbookView.ActiveWorkbookWindowInfo;
+                IRange rangeSelection = e.RangeSelection;    
 
                 if (OnRangeSelectionChanged != null)
-                    OnRangeSelectionChanged(wi.Address, active_sheet.ActiveSheet.Index + 1);
+                    OnRangeSelectionChanged(rangeSelection.Address, workbookWindowInfo.ActiveSheet.Index + 1);
             }
             finally
             {
